@@ -680,6 +680,10 @@ namespace SpickyUploader
 					{
 						deleteTimeLimit = 5;
 					}
+					else if(this.radioButton30Min.Checked)
+					{
+						deleteTimeLimit = 30;
+					}
 					else if(this.radioButton60Min.Checked)
 					{
 						deleteTimeLimit = 60;
