@@ -816,24 +816,31 @@ namespace SpickyUploader
 				bHeaderB.Length +
 				fileStream.Length;
 
-			// リクエストストリームを取得
-			Stream reqStream = req.GetRequestStream();
+			Stream reqStream;
+			try
+			{
+				// リクエストストリームを取得
+				reqStream = req.GetRequestStream();
 
-			// formのヘッダを送信
-			reqStream.Write(bHeaderA, 0, bHeaderA.Length);
+				// formのヘッダを送信
+				reqStream.Write(bHeaderA, 0, bHeaderA.Length);
 
-			// ファイルストリームからリクエストストリームにコピー
-			byte[] buf = new byte[4096];
-				//4096B(4KB)ずつ分割して送信する
-			int readSize = 0;
-			while(true){
-				readSize = fileStream.Read(buf, 0, buf.Length);
-				if(readSize == 0){
-					break;
+				// ファイルストリームからリクエストストリームにコピー
+				byte[] buf = new byte[4096];
+					//4096B(4KB)ずつ分割して送信する
+				int readSize = 0;
+				while(true){
+					readSize = fileStream.Read(buf, 0, buf.Length);
+					if(readSize == 0){
+						break;
+					}
+					reqStream.Write(buf, 0, readSize);
 				}
-				reqStream.Write(buf, 0, readSize);
 			}
-			fileStream.Close();
+			finally
+			{
+				fileStream.Close();
+			}
 
 			// formのフッタ送信
 			reqStream.Write(bHeaderB, 0, bHeaderB.Length);
@@ -878,9 +885,16 @@ namespace SpickyUploader
 
 		private void backgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
-			listBox.Items.RemoveAt(0);
+			listBox.Items.Remove(filePath);
 			currItem++;
-			appendLog("post end:" + filePath);
+			if(e.Error != null)
+			{
+				appendLog("post error:" + filePath + ":" + e.Error.Message);
+			}
+			else
+			{
+				appendLog("post end:" + filePath);
+			}
 		}
 
 		private void VersionToolStripMenuItem_Click(object sender, System.EventArgs e)

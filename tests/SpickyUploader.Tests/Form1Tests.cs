@@ -190,7 +190,9 @@ public class Form1Tests : IClassFixture<Site>
 	{
 		using(Form1 form = Open("alice", "secret"))
 		{
-			Drop(form, Pictures("up1.png", "up2.png"));
+			string[] files = Pictures("up1.png", "up2.png");
+			string folder = Path.GetDirectoryName(files[0]);
+			Drop(form, files[0], folder, files[1]);
 			Find<TextBox>(form, "textBoxTitle").Text = "夏の空";
 			Find<TextBox>(form, "textBoxTag").Text = "sky";
 			Find<RichTextBox>(form, "richTextBoxDesc").Text = "blue";
@@ -199,6 +201,7 @@ public class Form1Tests : IClassFixture<Site>
 
 			Assert.Empty(Find<ListBox>(form, "listBox").Items);
 			Assert.EndsWith("post complete\n", Log(form).Replace("\r", ""));
+			Assert.Contains("post error:" + folder + ":", Log(form));
 			foreach(string name in new[] { "up1.png", "up2.png" })
 			{
 				Assert.Equal(7, new FileInfo(Path.Combine(site.Dir, name)).Length);
@@ -221,6 +224,24 @@ public class Form1Tests : IClassFixture<Site>
 			Assert.Equal(new object[] { files[1], files[2] }, Find<ListBox>(form, "listBox").Items.Cast<object>());
 			Assert.True(File.Exists(Path.Combine(site.Dir, "c1.png")));
 			Assert.False(File.Exists(Path.Combine(site.Dir, "c2.png")));
+		}
+		// cancelled while a file is on its way, the list cleared and a new file dropped: the new file stays listed
+		using(Form1 form = Open("alice", "secret"))
+		{
+			string[] files = Pictures("d1.png", "d2.png");
+			Drop(form, files[0]);
+			RichTextBox log = Find<RichTextBox>(form, "richTextBox");
+			log.TextChanged += (s, e) => { if(log.Text.Contains("post start:")) Find<Button>(form, "ButtonCancel").PerformClick(); };
+			Find<Button>(form, "ButtonPost").PerformClick();
+			Find<Button>(form, "ButtonListClear").PerformClick();
+			Drop(form, files[1]);
+			for(int i = 0; i < 100 && !log.Text.Contains("post end:"); i++)
+			{
+				Application.DoEvents();
+				Thread.Sleep(100);
+			}
+			Assert.Contains("post end:" + files[0], log.Text);
+			Assert.Equal(new object[] { files[1] }, Find<ListBox>(form, "listBox").Items.Cast<object>());
 		}
 	}
 }
