@@ -925,7 +925,7 @@ namespace SpickyUploader
 			}
 		}
 
-		// URLチェック
+		// URLチェック(ベースURLも派生)
 		private bool checkUrl()
 		{
 			Regex regex = new Regex(
@@ -937,6 +937,7 @@ namespace SpickyUploader
 			{
 				return false;
 			}
+			baseUrl = match.Groups[1].Value;
 			return true;
 		}
 
@@ -979,15 +980,24 @@ namespace SpickyUploader
 
 			req.CookieContainer = cookie;
 
-			// データをPOST送信するためのStreamを取得
-			Stream reqStream = req.GetRequestStream();
+			WebResponse res;
+			try
+			{
+				// データをPOST送信するためのStreamを取得
+				Stream reqStream = req.GetRequestStream();
 
-			// 送信するデータを書き込む
-			reqStream.Write(postDataBytes, 0, postDataBytes.Length);
-			reqStream.Close();
+				// 送信するデータを書き込む
+				reqStream.Write(postDataBytes, 0, postDataBytes.Length);
+				reqStream.Close();
 
-			// サーバーからの応答を受信するためのHttpWebResponseを取得
-			WebResponse res = req.GetResponse();
+				// サーバーからの応答を受信するためのHttpWebResponseを取得
+				res = req.GetResponse();
+			}
+			catch(WebException ex)
+			{
+				appendLog(ex.Message);
+				return;
+			}
 
 			// 応答データを受信するためのStreamを取得
 			Stream resStream = res.GetResponseStream();
@@ -1023,7 +1033,16 @@ namespace SpickyUploader
 			req.CookieContainer = cookie;
 
 			// サーバーからの応答を受信するためのHttpWebResponseを取得
-			WebResponse res = req.GetResponse();
+			WebResponse res;
+			try
+			{
+				res = req.GetResponse();
+			}
+			catch(WebException ex)
+			{
+				appendLog(ex.Message);
+				return;
+			}
 
 			// 応答データを受信するためのStreamを取得
 			Stream resStream = res.GetResponseStream();
@@ -1059,7 +1078,16 @@ namespace SpickyUploader
 			req.CookieContainer = cookie;
 
 			// サーバーからの応答を受信するためのHttpWebResponseを取得
-			WebResponse res = req.GetResponse();
+			WebResponse res;
+			try
+			{
+				res = req.GetResponse();
+			}
+			catch(WebException ex)
+			{
+				appendLog(ex.Message);
+				return false;
+			}
 
 			// 応答データを受信するためのStreamを取得
 			Stream resStream = res.GetResponseStream();

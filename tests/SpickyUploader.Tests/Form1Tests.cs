@@ -170,6 +170,11 @@ public class Form1Tests : IClassFixture<Site>
 			Find<TextBox>(form, "textBoxTarget").Text = site.Url.Replace("modules/spicky/", "");
 			Assert.False((bool)Call(form, typeof(Form1), "loginCheck"));
 			Assert.Contains("URL NG", Log(form));
+
+			// no server: the failure is logged and the program goes on
+			Find<TextBox>(form, "textBoxTarget").Text = "http://127.0.0.1:1/modules/spicky/";
+			Call(form, typeof(Form1), "login");
+			Assert.False((bool)Call(form, typeof(Form1), "loginCheck"));
 		}
 	}
 
@@ -178,10 +183,14 @@ public class Form1Tests : IClassFixture<Site>
 	{
 		using(Form1 form = Open("alice", "secret"))
 		{
-			Find<Button>(form, "buttonLogin").PerformClick();
 			Find<Button>(form, "buttonLogout").PerformClick();
 			Assert.Contains("Logout", Log(form));
+			Find<Button>(form, "buttonLogin").PerformClick();
+			Find<Button>(form, "buttonLogout").PerformClick();
 			Assert.False((bool)Call(form, typeof(Form1), "loginCheck"));
+
+			Find<TextBox>(form, "textBoxTarget").Text = "http://127.0.0.1:1/modules/spicky/";
+			Find<Button>(form, "buttonLogout").PerformClick();
 		}
 	}
 
