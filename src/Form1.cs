@@ -517,8 +517,8 @@ namespace SpickyUploader
 			this.listBox.Name = "listBox";
 			this.listBox.Size = new System.Drawing.Size(585, 64);
 			this.listBox.TabIndex = 0;
-			this.listBox.DragDrop += new System.Windows.Forms.DragEventHandler(this.listBox1_DragDrop);
-			this.listBox.DragEnter += new System.Windows.Forms.DragEventHandler(this.listBox1_DragEnter);
+			this.listBox.DragDrop += new System.Windows.Forms.DragEventHandler(this.listBox_DragDrop);
+			this.listBox.DragEnter += new System.Windows.Forms.DragEventHandler(this.listBox_DragEnter);
 			// 
 			// menuStrip1
 			// 
@@ -618,7 +618,7 @@ namespace SpickyUploader
 			System.Environment.Exit(0);
 		}
 
-		private void listBox1_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
+		private void listBox_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			string[] strFileName =
 			(string[])e.Data.GetData(DataFormats.FileDrop, false);
@@ -629,7 +629,7 @@ namespace SpickyUploader
 			}
 		}
 
-		private void listBox1_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
+		private void listBox_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			if (e.Data.GetDataPresent(DataFormats.FileDrop))
 				e.Effect = DragDropEffects.Copy;
