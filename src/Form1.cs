@@ -754,9 +754,6 @@ namespace SpickyUploader
 	// 画像データをアップロード(multipart形式)
 		private void ImagePostMultiPart()
 		{
-			// アップロード対象のファイル名
-			string postFile = filePath;
-
 			// 送信先スクリプト
 			string postTo = xoopsUrl + "index.php?page=ext_upload";
 
@@ -795,7 +792,7 @@ namespace SpickyUploader
 			s += deleteTimeLimit + "\r\n";
 			s += "--" + boundary + "\r\n";
 			s += "Content-Disposition: form-data; name=\"upfile\"; filename=\"";
-			s += postFile;
+			s += filePath;
 			s += "\"\r\nContent-Type: application/octet-stream\r\n";
 			s += "Content-Transfer-Encoding: binary\r\n\r\n";
 			byte[] bHeaderA = utf8.GetBytes(s);
@@ -849,7 +846,7 @@ namespace SpickyUploader
 			reqStream.Close();
 
 			// レスポンスを受信
-			HttpWebResponse webRes = (HttpWebResponse)req.GetResponse();
+			WebResponse webRes = req.GetResponse();
 
 			// レスポンスストリームを取得
 			Stream resStream = webRes.GetResponseStream();
@@ -907,8 +904,7 @@ namespace SpickyUploader
 		// ログ文字列を出力
 		private void appendLog(string s)
 		{
-			System.DateTime dt = DateTime.Now;
-			richTextBox.AppendText(dt.ToString("yyyy/MM/dd HH:mm:ss") + ":" + s + "\r\n");
+			richTextBox.AppendText(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + ":" + s + "\r\n");
 		}
 
 		private void buttonLogin_Click(object sender, System.EventArgs e)
